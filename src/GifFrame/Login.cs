@@ -125,6 +125,7 @@ namespace GifFrame
 
         private void OKButton_Click(object sender, RoutedEventArgs e)
         {
+            _bIsLoginSuccess = false;
             if (this.txtUser.Text == "")
             {
                 string strUserName = (System.Windows.Application.Current as App).strbinding.strUserNameError;

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace GifFrame
+{
+    public class MyHyperlinkButton : HyperlinkButton
+    {
+        public void ClickMe()
+        {
+            base.OnClick();
+        }
+    }
+}
