@@ -62,6 +62,7 @@ namespace GifFrame
             {
                 StreamReader reader = new StreamReader(e.Result);
                 string result = reader.ReadToEnd();
+                reader.Close();
                 if (result == "success")
                 {
                     WriterUserInfo();
@@ -95,7 +96,7 @@ namespace GifFrame
                     {
                         MainPage mainview = (MainPage)System.Windows.Application.Current.RootVisual;
                         mainview.strUserName = UserName;
-                        string JsonString = "UserName:" + UserName + ";" + "Password:" + UserPassword + ";";
+                        string JsonString = "UserName:" + UserName + ";" + "Password:" + ";";
                         writer.WriteLine(JsonString);
                         writer.Close();
                         isf.Dispose();
@@ -209,6 +210,7 @@ namespace GifFrame
             {
                 StreamReader reader = new StreamReader(e.Result);
                 string result = reader.ReadToEnd();
+                reader.Close();
                 if (result == "success")
                 {
                     WriterUserInfo();

@@ -21,7 +21,7 @@ namespace GifFrame
             signup.LoginSuccess += new EventHandler<Signup.LoginStateEx>(signup_LoginSuccess);
         }
 
-        // Data.txt holds "UserName:U;Password:P;"
+        // Data.txt holds "UserName:U;Password:;" (the password is not kept)
         private void ReadUserInfo()
         {
             using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())

@@ -71,13 +71,16 @@ namespace GifFrame
         Stream _streamData;
         private void UploadFile(string fileName, Stream data)
         {
-            UriBuilder ubFileUpload = new UriBuilder("http://www.gallery-upload.example/social-galleries/index.php/uploader/"+ _strUserName + "/?");
-            ubFileUpload.Query = string.Format("filename={0}", fileName);            
+            UriBuilder ubFileUpload = new UriBuilder("http://www.gallery-upload.example/social-galleries/index.php/uploader/"+ Uri.EscapeDataString(_strUserName) + "/?");
+            ubFileUpload.Query = string.Format("filename={0}", Uri.EscapeDataString(fileName));            
             WebClient proxy = new WebClient();
             proxy.OpenWriteCompleted += (sender, e) =>
             {
-                PushData(data, e.Result);
-                e.Result.Close();
+                if (e.Error == null)
+                {
+                    PushData(data, e.Result);
+                    e.Result.Close();
+                }
                 data.Close();
             }; proxy.WriteStreamClosed += new WriteStreamClosedEventHandler(c_WriteStreamClosed);
             proxy.OpenWriteAsync(ubFileUpload.Uri);
@@ -87,9 +90,15 @@ namespace GifFrame
         {
             (sender as WebClient).CancelAsync();
             this.stackPanel1.Visibility = Visibility.Visible;
+            if (args.Error != null)
+            {
+                _Progressbartimer.Stop();
+                textBox1.Text = args.Error.Message;
+                return;
+            }
             _ProBarCurValue = this.progressBar1.Maximum;
             this.progressBar1.Value = _ProBarCurValue;
-            string strResult = "http://www.gallery-upload.example/social-galleries/index.php/" + _strUserName;
+            string strResult = "http://www.gallery-upload.example/social-galleries/index.php/" + Uri.EscapeDataString(_strUserName);
             textBox1.Text = strResult;
             button1.IsEnabled = true;
         }

@@ -139,7 +139,7 @@ namespace gifenc
                 }
             }
             _wbEffect.Invalidate();
-            iCurrentPage++;
+            iCurrentPage = iCurrentPage % 3 + 1;
         }
         private WriteableBitmap readResource1()
         {

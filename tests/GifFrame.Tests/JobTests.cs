@@ -127,6 +127,9 @@ public class JobTests
         Assert.True(app.App_LoginState);
         Assert.Null(app.App_Logobitmap);
         Assert.Equal(("pw2", "sam@example.org"), gallery.Users["sam"]);
+        using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
+        using (StreamReader reader = new StreamReader(isf.OpenFile("Data.txt", FileMode.Open)))
+            Assert.DoesNotContain("pw2", reader.ReadToEnd());
     }
 
     [Fact]
@@ -184,6 +187,11 @@ public class JobTests
         Do("click button1");
         Assert.Contains("Navigate: " + strLink + " _blank", output.ToString());
         Assert.StartsWith("Adver:", Screen());
+        ((MainPage)Application.Current.RootVisual).strUserName = "nobody";
+        Host.Lines.Add(strPath);
+        Do("click btnUpload");
+        Shows("403");
+        Assert.Contains("button1 Button \"\" disabled", Screen());
     }
 
     [Fact]
@@ -206,6 +214,11 @@ public class JobTests
             Assert.Equal(new FromResourceGetBitmap().getResourceBitmap("Effect[" + i + "].jpg").Pixels[0], frame[5 * 100 + 5]);
             Assert.Equal(unchecked((int)0xFF202020), frame[79 * 100 + 99]);
         }
+        SampleEffect effect = new SampleEffect { _strFrameName = "Frame.png", _strEffectName = "Effect" };
+        WriteableBitmap wb = new WriteableBitmap(8, 6);
+        for (int i = 1; i <= 3; i++)
+            effect.ProcessFrame(wb);
+        Assert.Equal(new FromResourceGetBitmap().getResourceBitmap("Effect[1].jpg").Pixels[0], effect.ProcessFrame(wb).Pixels[0]);
     }
 
     [Fact]
