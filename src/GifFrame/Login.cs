@@ -86,7 +86,6 @@ namespace GifFrame
         private void WriterUserInfo()
         {
             string UserName = this.txtUser.Text;
-            string UserPassword = this.txtPass.Password;
 
             using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
             {
@@ -96,7 +95,7 @@ namespace GifFrame
                     {
                         MainPage mainview = (MainPage)System.Windows.Application.Current.RootVisual;
                         mainview.strUserName = UserName;
-                        string JsonString = "UserName:" + UserName + ";" + "Password:" + ";";
+                        string JsonString = "UserName:" + UserName + ";" + "Password:;";
                         writer.WriteLine(JsonString);
                         writer.Close();
                         isf.Dispose();
