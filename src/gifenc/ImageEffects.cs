@@ -77,11 +77,11 @@ namespace gifenc
                 {
                     int index = iWidth * i + j;
                     int pixel = bmp.Pixels[index];
-                    int red = (int)pixel & 0xff;
+                    int red = pixel & 0xff;
                     pixel >>= 8;
-                    int green = (int)pixel & 0xff;
+                    int green = pixel & 0xff;
                     pixel >>= 8;
-                    int blue = (int)pixel & 0xff;
+                    int blue = pixel & 0xff;
                     pixel >>= 8;
                     if (Math.Abs(red - green) >= 50 || Math.Abs(green - blue) >= 50)
                     {
@@ -144,21 +144,17 @@ namespace gifenc
         private WriteableBitmap readResource1()
         {
             string strName = _strEffectName + "[1].jpg";
-            
-            WriteableBitmap bm = getbitmap.getResourceBitmap(strName);
-            return bm;
+            return getbitmap.getResourceBitmap(strName);
         }
         private WriteableBitmap readResource2()
         {
             string strName = _strEffectName + "[2].jpg";
-            WriteableBitmap bm = getbitmap.getResourceBitmap(strName);
-            return bm;
+            return getbitmap.getResourceBitmap(strName);
         }
         private WriteableBitmap readResource3()
         {
             string strName = _strEffectName + "[3].jpg";
-            WriteableBitmap bm = getbitmap.getResourceBitmap(strName);
-            return bm;
+            return getbitmap.getResourceBitmap(strName);
         }
         private void getCurrentEffect(WriteableBitmap bmp)
         {
@@ -170,20 +166,20 @@ namespace gifenc
                 for (int j = 0; j < iWidth; j++)
                 {
                     int index = iWidth * i + j;
-                    int uccolorbg = _wbBg.Pixels[index];
-                    int redbg = (int)uccolorbg & 0xff;
-                    uccolorbg >>= 8;
-                    int greenbg = (int)uccolorbg & 0xff;
-                    uccolorbg >>= 8;
-                    int bluebg = (int)uccolorbg & 0xff;
-                    uccolorbg >>= 8;
+                    int pixelbg = _wbBg.Pixels[index];
+                    int redbg = pixelbg & 0xff;
+                    pixelbg >>= 8;
+                    int greenbg = pixelbg & 0xff;
+                    pixelbg >>= 8;
+                    int bluebg = pixelbg & 0xff;
+                    pixelbg >>= 8;
 
                     int pixel = bmp.Pixels[index];
-                    int red = (int)pixel & 0xff;
+                    int red = pixel & 0xff;
                     pixel >>= 8;
-                    int green = (int)pixel & 0xff;
+                    int green = pixel & 0xff;
                     pixel >>= 8;
-                    int blue = (int)pixel & 0xff;
+                    int blue = pixel & 0xff;
                     pixel >>= 8;
                     if (Math.Abs(redbg - greenbg) >= 50 || Math.Abs(greenbg - bluebg) >= 50 || Math.Abs(redbg - bluebg) >= 50)
                     {
