@@ -77,17 +77,17 @@ namespace gifenc
                 {
                     int index = iWidth * i + j;
                     int pixel = bmp.Pixels[index];
-                    int red = pixel & 0xff;
+                    int blue = pixel & 0xff;
                     pixel >>= 8;
                     int green = pixel & 0xff;
                     pixel >>= 8;
-                    int blue = pixel & 0xff;
+                    int red = pixel & 0xff;
                     pixel >>= 8;
-                    if (Math.Abs(red - green) >= 50 || Math.Abs(green - blue) >= 50)
+                    if (Math.Abs(blue - green) >= 50 || Math.Abs(green - red) >= 50)
                     {
-                        if (Math.Abs(red - blue) >= 50)
+                        if (Math.Abs(blue - red) >= 50)
                         {
-                            wb.Pixels[index] = red + (green << 8) + (blue << 16) + (0xff << 24);
+                            wb.Pixels[index] = blue + (green << 8) + (red << 16) + (0xff << 24);
                         }
                         else
                         {
@@ -167,23 +167,23 @@ namespace gifenc
                 {
                     int index = iWidth * i + j;
                     int pixelbg = _wbBg.Pixels[index];
-                    int redbg = pixelbg & 0xff;
+                    int bluebg = pixelbg & 0xff;
                     pixelbg >>= 8;
                     int greenbg = pixelbg & 0xff;
                     pixelbg >>= 8;
-                    int bluebg = pixelbg & 0xff;
+                    int redbg = pixelbg & 0xff;
                     pixelbg >>= 8;
 
                     int pixel = bmp.Pixels[index];
-                    int red = pixel & 0xff;
+                    int blue = pixel & 0xff;
                     pixel >>= 8;
                     int green = pixel & 0xff;
                     pixel >>= 8;
-                    int blue = pixel & 0xff;
+                    int red = pixel & 0xff;
                     pixel >>= 8;
-                    if (Math.Abs(redbg - greenbg) >= 50 || Math.Abs(greenbg - bluebg) >= 50 || Math.Abs(redbg - bluebg) >= 50)
+                    if (Math.Abs(bluebg - greenbg) >= 50 || Math.Abs(greenbg - redbg) >= 50 || Math.Abs(bluebg - redbg) >= 50)
                     {
-                        _wbEffect.Pixels[index] = red + (green << 8) + (blue << 16) + (0xff << 24);
+                        _wbEffect.Pixels[index] = blue + (green << 8) + (red << 16) + (0xff << 24);
                     }
                 }
             }
