@@ -44,14 +44,14 @@ namespace GifFrame
 
         public void Connect(string strUserName, string strUserPassword)
         {             
-            string requestTokenUri =
+            string strQuery =
                    string.Format(@"?username={0}&password={1}", Uri.EscapeDataString(strUserName), Uri.EscapeDataString(strUserPassword));
 
-            string RserviceUri = "http://www.gallery-service.example/social-galleries/index.php/login2/" + requestTokenUri;
+            string strURI = "http://www.gallery-service.example/social-galleries/index.php/login2/" + strQuery;
 
             WebClient wClient = new WebClient();
             wClient.OpenReadCompleted += new OpenReadCompletedEventHandler(webClient_OpenReadCompleted);
-            wClient.OpenReadAsync(new Uri(RserviceUri, UriKind.Absolute));
+            wClient.OpenReadAsync(new Uri(strURI, UriKind.Absolute));
 
              
         }
@@ -95,8 +95,7 @@ namespace GifFrame
                     {
                         MainPage mainview = (MainPage)System.Windows.Application.Current.RootVisual;
                         mainview.strUserName = UserName;
-                        string JsonString = "UserName:" + UserName + ";" + "Password:;";
-                        writer.WriteLine(JsonString);
+                        writer.WriteLine("UserName:" + UserName + ";Password:;");
                         writer.Close();
                         isf.Dispose();
                     }
@@ -108,14 +107,13 @@ namespace GifFrame
 
         private void WriteLoginState(Boolean bValue)
         {
-            string bstr = bValue.ToString();
             using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 using (IsolatedStorageFileStream fileStream = new IsolatedStorageFileStream("LoginState.txt", FileMode.Create, isf))
                 {
                     using (StreamWriter writer = new StreamWriter(fileStream))
                     {
-                        writer.WriteLine(bstr);
+                        writer.WriteLine(bValue.ToString());
                         writer.Close();
                         isf.Dispose();
                     }
@@ -128,15 +126,13 @@ namespace GifFrame
             _bIsLoginSuccess = false;
             if (this.txtUser.Text == "")
             {
-                string strUserName = (System.Windows.Application.Current as App).strbinding.strUserNameError;
-                MessageBox.Show(strUserName);
+                MessageBox.Show((System.Windows.Application.Current as App).strbinding.strUserNameError);
                 return;
             }
 
             if (this.txtPass.Password == "")
             {
-                string strPass = (System.Windows.Application.Current as App).strbinding.strUserPasswordError;
-                MessageBox.Show(strPass);
+                MessageBox.Show((System.Windows.Application.Current as App).strbinding.strUserPasswordError);
                 return;
             }          
             Connect(this.txtUser.Text, this.txtPass.Password);
@@ -165,22 +161,19 @@ namespace GifFrame
         {
             if (this.txtUser.Text == "")
             {
-                string strUserName = (System.Windows.Application.Current as App).strbinding.strUserNameError;
-                MessageBox.Show(strUserName);
+                MessageBox.Show((System.Windows.Application.Current as App).strbinding.strUserNameError);
                 return;
             }
 
             if (this.txtPass.Password == "")
             {
-                string strPass = (System.Windows.Application.Current as App).strbinding.strUserPasswordError;
-                MessageBox.Show(strPass);
+                MessageBox.Show((System.Windows.Application.Current as App).strbinding.strUserPasswordError);
                 return;
             }
 
             if (this.txtEmail.Text == "")
             {
-                string strEmail = (System.Windows.Application.Current as App).strbinding.strSignupEmail;
-                MessageBox.Show(strEmail);
+                MessageBox.Show((System.Windows.Application.Current as App).strbinding.strSignupEmail);
                 return;
             }
 
@@ -191,8 +184,7 @@ namespace GifFrame
             int nIndex = strEmailName.IndexOfAny(new char[] { '@' });
             if (nIndex == -1)
             {
-                string strEmailValid = (System.Windows.Application.Current as App).strbinding.strSignupEmailValid;
-                MessageBox.Show(strEmailValid);
+                MessageBox.Show((System.Windows.Application.Current as App).strbinding.strSignupEmailValid);
                 return;
             }
             
