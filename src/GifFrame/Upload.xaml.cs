@@ -73,8 +73,8 @@ namespace GifFrame
         {
             UriBuilder ubFileUpload = new UriBuilder("http://www.gallery-upload.example/social-galleries/index.php/uploader/"+ Uri.EscapeDataString(_strUserName) + "/?");
             ubFileUpload.Query = string.Format("filename={0}", Uri.EscapeDataString(fileName));            
-            WebClient proxy = new WebClient();
-            proxy.OpenWriteCompleted += (sender, e) =>
+            WebClient wcUpload = new WebClient();
+            wcUpload.OpenWriteCompleted += (sender, e) =>
             {
                 if (e.Error == null)
                 {
@@ -82,11 +82,11 @@ namespace GifFrame
                     e.Result.Close();
                 }
                 data.Close();
-            }; proxy.WriteStreamClosed += new WriteStreamClosedEventHandler(c_WriteStreamClosed);
-            proxy.OpenWriteAsync(ubFileUpload.Uri);
+            }; wcUpload.WriteStreamClosed += new WriteStreamClosedEventHandler(wcUpload_WriteStreamClosed);
+            wcUpload.OpenWriteAsync(ubFileUpload.Uri);
             _Progressbartimer.Start();     
         }
-        void c_WriteStreamClosed(object sender, WriteStreamClosedEventArgs args)
+        void wcUpload_WriteStreamClosed(object sender, WriteStreamClosedEventArgs args)
         {
             (sender as WebClient).CancelAsync();
             this.stackPanel1.Visibility = Visibility.Visible;
@@ -123,9 +123,9 @@ namespace GifFrame
             int id = DateTime.Now.Day;
 
             _strFileName = iy.ToString() + imon.ToString() + id.ToString() + ihh.ToString() + imm.ToString() + iss.ToString() + ims.ToString();
-            FindWord(rand.Next(1, 10));
-            FindWord(rand.Next(1, 10));
-            FindWord(rand.Next(1, 10));
+            AppendLetter(rand.Next(1, 10));
+            AppendLetter(rand.Next(1, 10));
+            AppendLetter(rand.Next(1, 10));
             if (_strFinalName.Length > 0)
             {
                 _strFileName = _strFileName + "-" + _strFinalName + ".gif";
@@ -135,7 +135,7 @@ namespace GifFrame
                 _strFileName +=".gif";
             }
         }
-        private void FindWord(int iIndex)
+        private void AppendLetter(int iIndex)
         {
             switch (iIndex)
             {
