@@ -1,5 +1,5 @@
 // Stand-in for Silverlight's System.Windows runtime: only the types and members that GifFrame calls,
-// with Silverlight's behaviour where a job rests on it. No layout and no drawing.
+// with Silverlight's behaviour where the app relies on it. No layout and no drawing.
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Globalization;

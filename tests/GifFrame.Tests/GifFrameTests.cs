@@ -16,14 +16,14 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each job run as a user runs it: the app started in the host, typed commands, the gallery stand-in behind http_proxy.
-public class JobTests
+// Each of the app's tasks is run as a user runs it: the app started in the host, typed commands, the gallery stand-in behind http_proxy.
+public class GifFrameTests
 {
     static readonly GalleryService gallery = new GalleryService();
     static readonly StringWriter output = new StringWriter();
     static readonly StringBinding strings = new StringBinding();
 
-    static JobTests()
+    static GifFrameTests()
     {
         var app = gallery.Create(new[] { "--urls", "http://127.0.0.1:0" });
         app.StartAsync().Wait();
@@ -31,7 +31,7 @@ public class JobTests
         Console.SetOut(output);
     }
 
-    public JobTests()
+    public GifFrameTests()
     {
         using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
             foreach (string strFile in isf.GetFileNames())
